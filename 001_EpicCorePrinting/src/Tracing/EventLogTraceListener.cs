@@ -1,0 +1,66 @@
+namespace Epic.Core.Printing.Tracing
+{
+    using System.Diagnostics;
+    using Epic.Core.Printing.Components;
+
+    /// <summary>
+    /// Routes TraceSource events into the event log through the static EventLogger.WriteEntry, so
+    /// entries get a computed event id and the temp-file fallback.
+    /// </summary>
+    public class EventLogTraceListener : TraceListener
+    {
+        private EventLog _log;
+
+        public EventLogTraceListener(EventLog log)
+        {
+            _log = log;
+        }
+
+        /// <summary>
+        /// Plain Write and WriteLine calls are dropped; only TraceEvent output reaches the log.
+        /// </summary>
+        public override void Write(string message)
+        {
+        }
+
+        public override void WriteLine(string message)
+        {
+        }
+
+        public override void TraceEvent(
+            TraceEventCache eventCache,
+            string source,
+            TraceEventType eventType,
+            int id,
+            string message)
+        {
+            if (Filter != null && !Filter.ShouldTrace(eventCache, source, eventType, id, message, null, null, null))
+            {
+                return;
+            }
+
+            EventLogEntryType log;
+            // Verbose and activity events fall through to Information.
+            switch (eventType)
+            {
+                case TraceEventType.Error:
+                case TraceEventType.Critical:
+                    log = EventLogEntryType.Error;
+                    break;
+                case TraceEventType.Warning:
+                    log = EventLogEntryType.Warning;
+                    break;
+                case TraceEventType.Information:
+                    log = EventLogEntryType.Information;
+                    break;
+                default:
+                    log = EventLogEntryType.Information;
+                    break;
+            }
+
+            // The id passed in is ignored; the event id is recomputed from the source name, entry
+            // type and the RunTime stage.
+            EventLogger.WriteEntry(_log.Source, message, log, EventLogTimeFrame.RunTime);
+        }
+    }
+}
