@@ -306,7 +306,7 @@ namespace EvreRia
 			// Create the WebSocket listener.
 			try
 			{
-				HttpListener webSocketListener = new HttpListener();
+				using HttpListener webSocketListener = new HttpListener();
 				string listenerAddress = String.Format(WEBSOCKET_ADDRESS, this.Port, this.UniqueAddress);
 				webSocketListener.Prefixes.Add(listenerAddress);
 				webSocketListener.Start();

@@ -34,9 +34,9 @@ namespace Epic.Core.Printing.Components
             QueueName = info.GetString("QueueName");
             JobName = info.GetString("JobName");
             Critical = info.GetBoolean("Critical");
-            // The category is read as Int16 because GetObjectData writes it as a short. Changing
+            // The category is read as Int32 because GetObjectData writes it as an int. Changing
             // the type on one side only breaks the round trip.
-            ErrorCategory = (JobExceptionCategory)info.GetInt16("JobErrorCategory");
+            ErrorCategory = (JobExceptionCategory)info.GetInt32("JobErrorCategory");
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Epic.Core.Printing.Components
         /// </value>
         public JobExceptionCategory ErrorCategory
         {
-            // Serialized as a short under the key "JobErrorCategory", not under the property name.
+            // Serialized as an int under the key "JobErrorCategory", not under the property name.
             get;
             set;
         }
@@ -208,9 +208,9 @@ namespace Epic.Core.Printing.Components
                 // constructor.
                 info.AddValue("QueueName", QueueName);
                 info.AddValue("JobName", JobName);
-                // The category is cast to short. Any change to this cast must be matched by the
-                // GetInt16 read.
-                info.AddValue("JobErrorCategory", (short)ErrorCategory);
+                // The category is cast to int. Any change to this cast must be matched by the
+                // GetInt32 read.
+                info.AddValue("JobErrorCategory", (int)ErrorCategory);
                 info.AddValue("Critical", Critical);
             }
         }

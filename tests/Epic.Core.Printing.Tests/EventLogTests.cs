@@ -74,8 +74,10 @@ namespace Epic.Core.Printing.Tests
             source.TraceEvent(TraceEventType.Error, 2, "error");
             source.TraceEvent(TraceEventType.Warning, 3, "warning");
             source.TraceEvent(TraceEventType.Information, 4, "information");
+            source.TraceEvent(TraceEventType.Information, 8, "formatted {0}", 8);
             source.TraceEvent(TraceEventType.Verbose, 5, "verbose");
             source.TraceData(TraceEventType.Error, 6, "data");
+            source.TraceData(TraceEventType.Warning, 9, "data", 9);
             listener.Write("write");
             listener.WriteLine("write line");
             listener.Filter = new EventTypeFilter(SourceLevels.Error);
@@ -88,7 +90,10 @@ namespace Epic.Core.Printing.Tests
                 Tuple.Create(EventLogEntryType.Error, "error", 1300L),
                 Tuple.Create(EventLogEntryType.Warning, "warning", 2300L),
                 Tuple.Create(EventLogEntryType.Information, "information", 4300L),
+                Tuple.Create(EventLogEntryType.Information, "formatted 8", 4300L),
                 Tuple.Create(EventLogEntryType.Information, "verbose", 4300L),
+                Tuple.Create(EventLogEntryType.Error, "data", 1300L),
+                Tuple.Create(EventLogEntryType.Warning, "data, 9", 2300L),
             }, written);
         }
     }

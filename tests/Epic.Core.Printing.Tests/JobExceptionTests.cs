@@ -34,6 +34,7 @@ namespace Epic.Core.Printing.Tests
             Assert.False(received.Critical);
             Assert.Equal("Queue1", received.QueueName);
             Assert.Equal("Job7", received.JobName);
+            Assert.Equal(JobException.JobExceptionCategory.Unknown, RoundTrip(new JobException("Lost", null, JobException.JobExceptionCategory.Unknown, true)).ErrorCategory);
         }
 
         [Fact]

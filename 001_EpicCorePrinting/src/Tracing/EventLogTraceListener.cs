@@ -17,7 +17,7 @@ namespace Epic.Core.Printing.Tracing
         }
 
         /// <summary>
-        /// Plain Write and WriteLine calls are dropped; only TraceEvent output reaches the log.
+        /// Plain Write and WriteLine calls are dropped; only TraceEvent and TraceData output reaches the log.
         /// </summary>
         public override void Write(string message)
         {
@@ -61,6 +61,37 @@ namespace Epic.Core.Printing.Tracing
             // The id passed in is ignored; the event id is recomputed from the source name, entry
             // type and the RunTime stage.
             EventLogger.WriteEntry(_log.Source, message, log, EventLogTimeFrame.RunTime);
+        }
+
+        public override void TraceEvent(
+            TraceEventCache eventCache,
+            string source,
+            TraceEventType eventType,
+            int id,
+            string format,
+            params object[] args)
+        {
+            TraceEvent(eventCache, source, eventType, id, args == null ? format : string.Format(System.Globalization.CultureInfo.InvariantCulture, format, args));
+        }
+
+        public override void TraceData(
+            TraceEventCache eventCache,
+            string source,
+            TraceEventType eventType,
+            int id,
+            object data)
+        {
+            TraceEvent(eventCache, source, eventType, id, data == null ? string.Empty : data.ToString());
+        }
+
+        public override void TraceData(
+            TraceEventCache eventCache,
+            string source,
+            TraceEventType eventType,
+            int id,
+            params object[] data)
+        {
+            TraceEvent(eventCache, source, eventType, id, data == null ? string.Empty : string.Join(", ", data));
         }
     }
 }
