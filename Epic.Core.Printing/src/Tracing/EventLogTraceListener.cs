@@ -39,28 +39,28 @@ namespace Epic.Core.Printing.Tracing
                 return;
             }
 
-            EventLogEntryType log;
+            EventLogEntryType entryType;
             // Verbose and activity events fall through to Information.
             switch (eventType)
             {
                 case TraceEventType.Error:
                 case TraceEventType.Critical:
-                    log = EventLogEntryType.Error;
+                    entryType = EventLogEntryType.Error;
                     break;
                 case TraceEventType.Warning:
-                    log = EventLogEntryType.Warning;
+                    entryType = EventLogEntryType.Warning;
                     break;
                 case TraceEventType.Information:
-                    log = EventLogEntryType.Information;
+                    entryType = EventLogEntryType.Information;
                     break;
                 default:
-                    log = EventLogEntryType.Information;
+                    entryType = EventLogEntryType.Information;
                     break;
             }
 
             // The id passed in is ignored; the event id is recomputed from the source name, entry
             // type and the RunTime stage.
-            EventLogger.WriteEntry(_log.Source, message, log, EventLogTimeFrame.RunTime);
+            EventLogger.WriteEntry(_log.Source, message, entryType, EventLogTimeFrame.RunTime);
         }
 
         public override void TraceEvent(
